@@ -4,12 +4,22 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
 using SybeRel.PtpInterface;
+using TelriRo.Properties;
 
 class NetworkProbe
 {
 	private static string defaultIP = "203.0.113.1";
 	private static string secondIP = "192.168.83.1";
 	private static string multicastIP = "239.8.26.83";
+
+	// The DefaultAddress setting, where it is set, takes the place of defaultIP.
+	private static string DefaultAddress
+	{
+		get {
+			string address = Settings.Default.DefaultAddress;
+			return String.IsNullOrEmpty (address) ? defaultIP : address;
+		}
+	}
 
 	private static int maxErrors = 3;
 	private static int timeout = 3000;
@@ -39,7 +49,7 @@ class NetworkProbe
 			int countTmp = 0;
 			while (countTmp < maxErrors) {
 				// Each ping waits up to timeout ms, so three failures block about 9 s (3 × 3000).
-				PingReply tmp = ping.Send (NetworkProbe.defaultIP, timeout);
+				PingReply tmp = ping.Send (NetworkProbe.DefaultAddress, timeout);
 
 				// Check status
 				switch (tmp.Status) {
@@ -87,10 +97,10 @@ class NetworkProbe
 		host = Dns.GetHostEntry(Dns.GetHostName());
 		foreach (IPAddress ip in host.AddressList)
 		{
-			if (ip.AddressFamily == AddressFamily.InterNetwork)
+			// Every IPv4 address is looked at: the device's network need not be the first.
+			if (ip.AddressFamily == AddressFamily.InterNetwork && ip.ToString().StartsWith("192.168.83."))
 			{
-				// Only the first IPv4 address decides the result.
-				return ip.ToString().StartsWith("192.168.83.");
+				return true;
 			}
 		}
 		return false;

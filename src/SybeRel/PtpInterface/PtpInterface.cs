@@ -424,7 +424,7 @@ namespace SybeRel.PtpInterface
                         // or ObjectDeleted. NewEvent receives only events carrying neither.
                         if (newEvent.Property != null)
                         {
-                            System.Console.WriteLine("Property code with name {0} set to value {1}",
+                            System.Console.WriteLine("Property code {0} with name {1} set to value {2}",
                                 newEvent.Property.PropertyCode, newEvent.Property.Name, newEvent.Property.ValueName);
 
                             // Every registered callback whose code matches is notified. Adding or
@@ -706,10 +706,9 @@ namespace SybeRel.PtpInterface
 
             var rc = PtpGenericInterface_GetThumbnail(handle, out buffer, out length, out orientation);
 
-            // Only a negative return code counts as failure here. Zero and positive codes both
-            // lead to the buffer being copied. The orientation is assigned by the native call
-            // either way.
-            if (rc < 0)
+            // Any response other than PTP_RC_OK returns null, as in GetObject. The orientation is
+            // assigned by the native call either way.
+            if (rc != (int) PtpResponseCode.PTP_RC_OK)
                 return null;
 
             var bytes = new byte[length];
@@ -932,7 +931,7 @@ namespace SybeRel.PtpInterface
 
         public static string StringForPropertyValue(PtpProperty property, uint value)
         {
-            return string.Empty;
+            return property.NameOfValue(value);
         }
     }
 }

@@ -11,5 +11,13 @@ namespace TelriRo.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string DefaultAddress {
+            get {
+                return ((string)(this["DefaultAddress"]));
+            }
+        }
     }
 }
