@@ -56,7 +56,7 @@ namespace SybeRel.PtpInterface
         /// <summary>
         /// The name of an allowed value, or string.Empty for a value that the property doesn't name.
         /// </summary>
-        public string NameOfValue(uint value)
+        internal string NameOfValue(uint value)
         {
             string name;
             return valueNames.TryGetValue(value, out name) ? name : string.Empty;
