@@ -45,21 +45,22 @@ class NetworkProbe
 			if (!String.IsNullOrEmpty (bonjourName)) {
 				return PtpInterface.ConnectToServer (bonjourName);
 			}
-			Ping ping = new Ping ();
-			int countTmp = 0;
-			while (countTmp < maxErrors) {
-				// Each ping waits up to timeout ms, so three failures block about 9 s (3 × 3000).
-				PingReply tmp = ping.Send (NetworkProbe.DefaultAddress, timeout);
+			using (Ping ping = new Ping ()) {
+				int countTmp = 0;
+				while (countTmp < maxErrors) {
+					// Each ping waits up to timeout ms, so three failures block about 9 s (3 × 3000).
+					PingReply tmp = ping.Send (NetworkProbe.DefaultAddress, timeout);
 
-				// Check status
-				switch (tmp.Status) {
-				case IPStatus.Success:
-					return PtpInterface.ConnectToServer (tmp.Address.ToString ());
-				default:
-					// Error
-					break;
+					// Check status
+					switch (tmp.Status) {
+					case IPStatus.Success:
+						return PtpInterface.ConnectToServer (tmp.Address.ToString ());
+					default:
+						// Error
+						break;
+					}
+					countTmp++;
 				}
-				countTmp++;
 			}
 			return false;
 		}

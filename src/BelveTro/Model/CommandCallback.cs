@@ -58,7 +58,16 @@ namespace BelveTro.Model
 
         private void RunAndCallback()
         {
-            int retVal = aCommand();
+            int retVal;
+            try
+            {
+                retVal = aCommand();
+            }
+            catch (Exception)
+            {
+                // A command that throws reports -1, so the callback still runs and the dialog closes.
+                retVal = -1;
+            }
 
             // Report the result on the main dispatcher thread
             MainDispatcher.Invoke(new Action(() => {

@@ -584,7 +584,7 @@ namespace SybeRel.PtpInterface
             // The native return code is mapped to a support type: 8193 means Supported, 65296
             // Allowed and 65295 Unsupported. Any other value means NotDetected. SessionStarted is
             // raised before this method returns.
-            var rc = PtpGenericInterface_StartSession(0);
+            var rc = PtpGenericInterface_StartSession(Convert.ToByte(isHost));
 
             CameraSupportType type;
 
