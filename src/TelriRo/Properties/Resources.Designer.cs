@@ -53,7 +53,7 @@ namespace TelriRo.Properties
 		/// <summary>
 		///   查找 System.Byte[] 类型的本地化资源。
 		/// </summary>
-		internal static byte[] EmbeddedDataFirst {
+		internal static byte[] SybeRel_CurrentFirmwareInfo {
 			get {
 				object obj = Manager.GetObject("SybeRel_CurrentFirmwareInfo", resourceCulture);
 				return ((byte[])(obj));
@@ -63,7 +63,7 @@ namespace TelriRo.Properties
 		/// <summary>
 		///   查找 System.Byte[] 类型的本地化资源。
 		/// </summary>
-		internal static byte[] EmbeddedDataSecond {
+		internal static byte[] SybeRel_DualBootConfig {
 			get {
 				object obj = Manager.GetObject("SybeRel_DualBootConfig", resourceCulture);
 				return ((byte[])(obj));
@@ -73,7 +73,7 @@ namespace TelriRo.Properties
 		/// <summary>
 		///   查找 System.Byte[] 类型的本地化资源。
 		/// </summary>
-		internal static byte[] EmbeddedDataThird {
+		internal static byte[] FirmwareInfo {
 			get {
 				object obj = Manager.GetObject("FirmwareInfo", resourceCulture);
 				return ((byte[])(obj));
