@@ -34,32 +34,31 @@ class NetworkProbe
 		try {
 			string[] args = System.Environment.GetCommandLineArgs ();
 			if (args != null && args.Length > 1) {
-				bool ipTmp = PtpInterface.ConnectToServer (args [1]);
-				if (ipTmp) {
+				if (PtpInterface.ConnectToServer (args [1])) {
 					return true;
 				}
 			}
-			string bonjourName = NetworkProbe.FindServerAddress ();
+			string serverAddress = NetworkProbe.FindServerAddress ();
 			// A DNS-derived address is final: its connect result is returned without trying the
 			// ping fallback.
-			if (!String.IsNullOrEmpty (bonjourName)) {
-				return PtpInterface.ConnectToServer (bonjourName);
+			if (!String.IsNullOrEmpty (serverAddress)) {
+				return PtpInterface.ConnectToServer (serverAddress);
 			}
 			using (Ping ping = new Ping ()) {
-				int countTmp = 0;
-				while (countTmp < maxErrors) {
+				int errors = 0;
+				while (errors < maxErrors) {
 					// Each ping waits up to timeout ms, so three failures block about 9 s (3 × 3000).
-					PingReply tmp = ping.Send (NetworkProbe.DefaultAddress, timeout);
+					PingReply reply = ping.Send (NetworkProbe.DefaultAddress, timeout);
 
 					// Check status
-					switch (tmp.Status) {
+					switch (reply.Status) {
 					case IPStatus.Success:
-						return PtpInterface.ConnectToServer (tmp.Address.ToString ());
+						return PtpInterface.ConnectToServer (reply.Address.ToString ());
 					default:
 						// Error
 						break;
 					}
-					countTmp++;
+					errors++;
 				}
 			}
 			return false;
@@ -80,7 +79,7 @@ class NetworkProbe
 				Console.WriteLine("  DNS: {0}", dns);
 				if (dns.ToString().StartsWith("192.168.83."))
 				{
-					return "192.168.83.1";
+					return secondIP;
 				}
 				if (dns.ToString().StartsWith("192.168.88."))
 				{
