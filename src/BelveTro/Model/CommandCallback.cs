@@ -43,8 +43,7 @@ namespace BelveTro.Model
 
         private void ProcessCallback(int retVal)
         {
-            CallbackDelegate cb = aCallback;
-            if (cb != null)
+            if (aCallback != null)
             {
                 // The callback runs on the dispatcher thread before the dialog closes.
                 aCallback.Invoke(retVal);
