@@ -29,7 +29,7 @@ class MessageDialog : Form
 	private Button btn3;
 
     public MessageDialog(string message, string title) : this(message, title, MessageBoxIcon.None) { }
-    public MessageDialog(string message, string title, MessageBoxIcon msgb_icon) : this(message, title, GetMessageBoxIcon(msgb_icon)) { }
+    public MessageDialog(string message, string title, MessageBoxIcon messageIcon) : this(message, title, GetMessageBoxIcon(messageIcon)) { }
 
 	public MessageDialog(string message, string title, Icon icon)
 	{
