@@ -101,7 +101,7 @@ namespace SybeRel.PtpInterface
         // Startup - Initialize
         [DllImport(@"PTP.dll", CallingConvention = CallingConvention.Cdecl)]
         static extern void PtpGenericInterface_Initialize(IntPtr nikonCallback, IntPtr fujiCallback, IntPtr eosCallback,
-            [MarshalAs(UnmanagedType.FunctionPtr)] EosEventDelegate dele);
+            [MarshalAs(UnmanagedType.FunctionPtr)] EosEventDelegate eosEventDelegate);
 
         [DllImport(@"PTP.dll", CallingConvention = CallingConvention.Cdecl)]
         static extern int PtpGenericInterface_StartSession(byte ishost);
@@ -581,7 +581,7 @@ namespace SybeRel.PtpInterface
 
         public static CameraSupportType StartSession(bool isHost)
         {
-            // The native return code is mapped to a support type: 8193 means Supported, 65296
+            // The native return code is mapped to a support type: PTP_RC_OK means Supported, 65296
             // Allowed and 65295 Unsupported. Any other value means NotDetected. SessionStarted is
             // raised before this method returns.
             var rc = PtpGenericInterface_StartSession(Convert.ToByte(isHost));
@@ -596,7 +596,7 @@ namespace SybeRel.PtpInterface
                 case 65295:
                     type = CameraSupportType.Unsupported;
                     break;
-                case 8193:
+                case (int) PtpResponseCode.PTP_RC_OK:
                     type = CameraSupportType.Supported;
                     break;
                 default:
@@ -839,14 +839,14 @@ namespace SybeRel.PtpInterface
             // The array is pinned so the garbage collector cannot move it during the native call.
             // The pin is released right after the call, so the native side must not keep
             // bufferPtr.
-            var pinnedPtr = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            var pinnedHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 
-            var bufferPtr = pinnedPtr.AddrOfPinnedObject();
+            var bufferPtr = pinnedHandle.AddrOfPinnedObject();
             IntPtr returnPtr;
 
             var bytesReturned = SendControlMessage(controlType, bufferPtr, (uint) buffer.Length, out returnPtr);
 
-            pinnedPtr.Free();
+            pinnedHandle.Free();
 
             // A zero byte count is reported as failure with a null return buffer.
             if (bytesReturned == 0)
